@@ -1,0 +1,7 @@
+namespace CSRecoveryAssistant
+{
+    public class ErrorStore
+    {
+        public string ErrorMessage { get; set; }
+    }
+}
