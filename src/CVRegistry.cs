@@ -192,7 +192,7 @@ namespace CSRecoveryAssistant
             {
                 AppMgrCppSharp.CVPlatformInfoCppSharp cvPlatformInfoCppSharp = new AppMgrCppSharp.CVPlatformInfoCppSharp();
                 cvPlatformInfoCppSharp.setValue(m_CommServeKeyName, "sCSGUID", value);
-                cvPlatformInfoCppSharp.setValue(m_MachinesClientName, "sGUID", value);
+                cvPlatformInfoCppSharp.setValue(m_MachinesKeyName + "/" + m_MachinesClientName, "sGUID", value);
             }
         }
 

@@ -1,4 +1,3 @@
-using CommonAdminTool;
 using System;
 using System.Collections.Generic;
 using System.Data;

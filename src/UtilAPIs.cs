@@ -3,7 +3,6 @@ using System.Reflection;
 using System.IO;
 using System.Diagnostics;
 using AppMgrCppSharp;
-using AppMgr;
 
 
 namespace CSRecoveryAssistant
