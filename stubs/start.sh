@@ -31,7 +31,7 @@ if [ ! -d "$home/sqldata" ]; then
   touch "$home/db/CommServ/CommServ.mdf" "$home/db/CommServ/CommServ_log.ldf"
 fi
 
-export CSRA_REGISTRY="$home/registry" CSRA_SQL_DATA="$home/sqldata" CSRA_LOG_DIR="$home/log" PATH="$stubs/bin:$PATH"
+export CSRA_REGISTRY="$home/registry" CSRA_SQL_DATA="$home/sqldata" CSRA_LOG_DIR="$home/log" PATH="$stubs/programs:$PATH"
 
 # SQL Server stand-in, stopped by its process id when the program ends
 : > "$home/log/sqlserver.log"
