@@ -135,7 +135,7 @@ namespace CSRecoveryAssistant
         }
         bool DisableAllClientHostNames()
         {
-            if (DatabaseRestoreInformation.Instance.OperationType == EnumOperationType.Maintenance)
+            if (DatabaseRestoreInformation.Instance.OperationType == EnumOperationType.Maintenance && !string.IsNullOrEmpty(DatabaseRestoreInformation.Instance.ClientGroupName))
             {
                 Logger.debug("Disable all client hostnames except for clientgroup {0}", DatabaseRestoreInformation.Instance.ClientGroupName);
                 if (false == SQLWrapper.Instance.DisableAllClientHostNamesExceptClientGroup(DatabaseRestoreInformation.Instance.ClientGroupName))
@@ -157,7 +157,7 @@ namespace CSRecoveryAssistant
         }
         bool UpdateAllNetworkPasswords()
         {
-            if (DatabaseRestoreInformation.Instance.OperationType == EnumOperationType.Maintenance)
+            if (DatabaseRestoreInformation.Instance.OperationType == EnumOperationType.Maintenance && !string.IsNullOrEmpty(DatabaseRestoreInformation.Instance.ClientGroupName))
             {
                 Logger.debug("Update all network passwords except for clientgroup {0}", DatabaseRestoreInformation.Instance.ClientGroupName);
                 if (false == SQLWrapper.Instance.UpdateAllNetworkPasswordsExceptClientGroup(DatabaseRestoreInformation.Instance.ClientGroupName))
