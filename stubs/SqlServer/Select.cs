@@ -108,19 +108,20 @@ namespace SqlServerStandIn
                     rows.Add(new JsonObject { ["name"] = name });
                 return rows;
             }
+            bool databaseFiles = string.Equals(view, "database_files", StringComparison.OrdinalIgnoreCase);
+            if (!databaseFiles && !string.Equals(view, "filegroups", StringComparison.OrdinalIgnoreCase))
+                throw new SqlError(208, string.Format("Invalid object name 'sys.{0}'.", view));
             JsonNode files;
             JsonArray fileList = Database.TryGet(m_Database, "files", out files) && files is JsonArray ? files.AsArray() : new JsonArray();
             for (int i = 0; i < fileList.Count; i++)
             {
                 // data files take data spaces 1, 2, ...; the log, last, has none
                 int dataSpace = i < fileList.Count - 1 ? i + 1 : 0;
-                if (string.Equals(view, "database_files", StringComparison.OrdinalIgnoreCase))
+                if (databaseFiles)
                     rows.Add(new JsonObject { ["name"] = QueryEngine.Text(fileList[i]["logicalName"]), ["physical_name"] = QueryEngine.Text(fileList[i]["physicalName"]), ["data_space_id"] = dataSpace });
-                else if (string.Equals(view, "filegroups", StringComparison.OrdinalIgnoreCase) && dataSpace > 0)
+                else if (dataSpace > 0)
                     rows.Add(new JsonObject { ["data_space_id"] = dataSpace, ["filegroup_guid"] = dataSpace == 1 ? null : new Guid(dataSpace, 0, 0, new byte[8]).ToString() });
             }
-            if (rows.Count == 0 && !new[] { "database_files", "filegroups" }.Contains(view.ToLowerInvariant()))
-                throw new SqlError(208, string.Format("Invalid object name 'sys.{0}'.", view));
             return rows;
         }
 
@@ -248,7 +249,11 @@ namespace SqlServerStandIn
             IEnumerable<JsonObject[]> rows = sources[0].Rows.Select(row => new[] { row });
             if (sources.Count == 2)
                 rows = rows.SelectMany(row => sources[1].Rows.Select(other => new[] { row[0], other }))
-                    .Where(row => Compare(Value(sources, row, joinLeft), Value(sources, row, joinRight)) == 0 && Value(sources, row, joinLeft) != null);
+                    .Where(row =>
+                    {
+                        JsonNode left = Value(sources, row, joinLeft);
+                        return left != null && Compare(left, Value(sources, row, joinRight)) == 0;
+                    });
             List<JsonObject[]> matching = rows.Where(row => conditions.All(condition => condition(sources, row))).ToList();
             if (orderBy != null)
             {

@@ -14,7 +14,7 @@ namespace SqlServerStandIn
     {
         const byte PacketBatch = 0x01, PacketReply = 0x04, PacketAttention = 0x06, PacketLogin7 = 0x10, PacketPrelogin = 0x12;
         const int PacketSize = 4096;
-        static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
+        internal static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
         readonly TcpListener m_Listener;
         readonly string m_User;
@@ -339,7 +339,7 @@ namespace SqlServerStandIn
                 {
                     Byte(0xE7);
                     UShort(8000);
-                    Bytes(new byte[] { 0x09, 0x04, 0xD0, 0x00, 0x34 });
+                    Bytes(TdsServer.Collation);
                 }
                 Bytes(BVarChar(result.Columns[c]));
             }
