@@ -236,7 +236,7 @@ namespace CSRecoveryAssistant
             string runCommServeExecutablePath = Path.Combine(CVRegistry.Instance.BaseHome, "./CommServeDR");
            
             Logger.debug("Getting option file for database {0} : dump {1}", dbName, dumpFilePath);
-            string runCommServeArguments = string.Format("-fileinfo \"{0}\" -metadata -vm {1} -DB {2} -S {3} -U {4} -P *****",
+            string runCommServeArguments = string.Format("-fileinfo \"{0}\" -metadata -vm {1} -DB {2} -S {3} -U {4}",
                     /* Backup set file path */ dumpFilePath,
                     /* Virtual machine */       ProductDetails.Instance.InstanceName,
                     /* Database name */         dbName,
@@ -244,15 +244,8 @@ namespace CSRecoveryAssistant
                     /* Sql User */              sqlWrapper.CVSQLAdminUser);
 
             Logger.debug("Launching {0} {1}", runCommServeExecutablePath, runCommServeArguments);
-            runCommServeArguments = string.Format("-fileinfo \"{0}\" -metadata -vm {1} -DB {2} -S {3} -U {4} -P {5}",
-                    /* Backup set file path */ dumpFilePath,
-                    /* Virtual machine */       ProductDetails.Instance.InstanceName,
-                    /* Database name */         dbName,
-                    /* SQL Instance */          sqlWrapper.SQLInstance,
-                    /* Sql User */              sqlWrapper.CVSQLAdminUser,
-                    /* Sql Password */          sqlWrapper.CVSQLAdminPassWord);
-
-            if (!UtilAPIs.ExecuteProcess(runCommServeExecutablePath, runCommServeArguments, true, 0, 0))
+            // The password goes in the helper's environment, out of its argument list that any user can read
+            if (!UtilAPIs.ExecuteProcess(runCommServeExecutablePath, runCommServeArguments, true, 0, 0, new Dictionary<string, string> { { "SQLCMDPASSWORD", sqlWrapper.CVSQLAdminPassWord } }))
             {
                 Logger.error("Failed to the get the db file info from the dump {0}. Check CommServeDR.log", dumpFilePath);
                 return false;
@@ -308,7 +301,7 @@ namespace CSRecoveryAssistant
                 }
                 
                 Logger.debug("Restoring database {0}", kvp.Key);
-                string runCommServeArguments = string.Format("-restore \"{0}\" -metadata -vm {1} -DB {2} -S {3} -rename \"{4}\" -U {5} -P *****",
+                string runCommServeArguments = string.Format("-restore \"{0}\" -metadata -vm {1} -DB {2} -S {3} -rename \"{4}\" -U {5}",
                         /* Backup set file path */ kvp.Value,
                         /* Virtual machine */       ProductDetails.Instance.InstanceName,
                         /* Database name */         kvp.Key,
@@ -317,16 +310,7 @@ namespace CSRecoveryAssistant
                         /* Sql User */              sqlWrapper.CVSQLAdminUser);
 
                 Logger.debug("Launching {0} {1}", runCommServeExecutablePath, runCommServeArguments);
-                runCommServeArguments = string.Format("-restore \"{0}\" -metadata -vm {1} -DB {2} -S {3} -rename \"{4}\" -U {5} -P {6}",
-                        /* Backup set file path */ kvp.Value,
-                        /* Virtual machine */       ProductDetails.Instance.InstanceName,
-                        /* Database name */         kvp.Key,
-                        /* SQL Instance */          sqlWrapper.SQLInstance,
-                        /* Option file */           optionFileAbsPath,
-                        /* Sql User */              sqlWrapper.CVSQLAdminUser,
-                        /* Sql Password */          sqlWrapper.CVSQLAdminPassWord);
-
-                if (!UtilAPIs.ExecuteProcess(runCommServeExecutablePath, runCommServeArguments, true, 0, 0))
+                if (!UtilAPIs.ExecuteProcess(runCommServeExecutablePath, runCommServeArguments, true, 0, 0, new Dictionary<string, string> { { "SQLCMDPASSWORD", sqlWrapper.CVSQLAdminPassWord } }))
                 {
                     Logger.error("Failed restoring database {0}", kvp.Key);
                     return false;

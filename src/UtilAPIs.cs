@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.IO;
 using System.Diagnostics;
@@ -87,7 +88,7 @@ namespace CSRecoveryAssistant
             return true;
         }
 
-        public static Boolean ExecuteProcess(String exePath, String args, Boolean wait = true, Int32 successExitCode = 0, Int32 warningExitCode = 0)
+        public static Boolean ExecuteProcess(String exePath, String args, Boolean wait = true, Int32 successExitCode = 0, Int32 warningExitCode = 0, IDictionary<String, String> environment = null)
         {
             try
             {
@@ -99,6 +100,11 @@ namespace CSRecoveryAssistant
                 process.StartInfo.FileName = exePath;
                 process.StartInfo.Arguments = args;
                 process.StartInfo.WorkingDirectory = CVRegistry.Instance.BaseHome;
+                if (environment != null)
+                {
+                    foreach (KeyValuePair<String, String> variable in environment)
+                        process.StartInfo.Environment[variable.Key] = variable.Value;
+                }
                 
                 Logger.debug("Executing process: [{0}]", process.StartInfo.FileName);
 

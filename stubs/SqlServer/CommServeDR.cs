@@ -1,5 +1,6 @@
 // Stand-in for the setup's dump tool (CommServeDR), which can't be had here. It reads the SQL Server
-// stand-in's own dump format (JSON: name, files, tables, procedures).
+// stand-in's own dump format (JSON: name, files, tables, procedures). It writes its argument list, as
+// any user's process listing shows it, to stderr; the SQL login it is given is not used.
 //   -fileinfo "<dump>" ... -DB <db>: writes <dump folder>/<db>.opt, "<logical name> [<physical path>]"
 //      per file, data files first and the log last
 //   -restore "<dump>" ... -DB <db> -rename "<opt file>": writes the database into $CSRA_SQL_DATA with
@@ -23,7 +24,7 @@ namespace SqlServerStandIn
                 if (args[i].StartsWith("-"))
                     options[args[i].Substring(1)] = i + 1 < args.Length && !args[i + 1].StartsWith("-") ? args[++i] : "";
             }
-            Console.Error.WriteLine("CommServeDR {0}", string.Join(" ", args.Skip(1).Select(a => a == options.GetValueOrDefault("P") ? "*****" : a)));
+            Console.Error.WriteLine("CommServeDR {0}", string.Join(" ", args.Skip(1)));
             try
             {
                 string dbName = options.GetValueOrDefault("DB") ?? "";

@@ -35,6 +35,7 @@ namespace CSRecoveryAssistant.Tests
             Assert.Contains("ALTER DATABASE [CommServ] SET SINGLE_USER WITH ROLLBACK IMMEDIATE", setup.Journal);
             Assert.Contains("CommServeDR -restore " + dumps + "/CommServ_DIFF_2.dmp", setup.Errors);
             Assert.DoesNotContain("OtherDB", setup.Errors);
+            Assert.DoesNotContain("S3cret", setup.Errors);
             Assert.Equal(new[] { data + "/CommServ/CommServ.mdf", logs + "/CommServ/CommServ_log.ldf" }, RestoredFiles(setup));
             Assert.True(File.Exists(logs + "/CommServ/CommServ_log.ldf"));
             Assert.Contains("SELECT name from APP_Client WHERE id=2", setup.Journal);
