@@ -124,7 +124,7 @@ namespace CSRecoveryAssistant
             return value == null ? null : value.Replace("'", "''");
         }
 
-        public bool ExecQuery(string sql, ref DataTable dataTable, bool useMaster = false)
+        public bool ExecQuery(string sql, ref DataTable dataTable, bool useMaster = false, params SqlParameter[] parameters)
         {
             SqlConnection connection;
             SqlCommand command;
@@ -152,6 +152,7 @@ namespace CSRecoveryAssistant
             try
             {                
                 command = new SqlCommand(sql, connection);
+                command.Parameters.AddRange(parameters);
                 command.CommandTimeout = 300;
                 System.Diagnostics.Stopwatch queryWatch = System.Diagnostics.Stopwatch.StartNew();
                 dataReader = command.ExecuteReader();
@@ -941,9 +942,9 @@ UPDATE App_ClientProp SET attrVal = 'http://{0}/webconsole' WHERE attrName like 
         public bool SPExecuteAppSetMongoConnectionString(string nMongoPort, string sMongoInstance, string pMongoAccess)
         {
             DataTable dataTable = new DataTable();
-            string sql = string.Format(@"EXEC AppSetMongoConnectionString 2, {0}, '{1}', '{2}'", nMongoPort, EscapeSqlLiteral(sMongoInstance), EscapeSqlLiteral(pMongoAccess));
+            string sql = @"EXEC AppSetMongoConnectionString 2, @nMongoPort, @sMongoInstance, @pMongoAccess";
 
-            if (!ExecQuery(sql, ref dataTable))
+            if (!ExecQuery(sql, ref dataTable, false, new SqlParameter("@nMongoPort", nMongoPort), new SqlParameter("@sMongoInstance", sMongoInstance), new SqlParameter("@pMongoAccess", pMongoAccess)))
             {
                 Logger.debug("Failed to execute {0} ", "AppSetMongoConnectionString");
                 return false;

@@ -1,18 +1,21 @@
 // Stand-in for SQL Server's network side: the part of the TDS protocol (public MS-TDS document) that
-// System.Data.SqlClient needs: PRELOGIN without encryption, LOGIN7, SQL batches, results and errors.
+// System.Data.SqlClient needs: PRELOGIN without encryption, LOGIN7, SQL batches, sp_executesql RPC
+// requests with nvarchar parameters, results and errors.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace SqlServerStandIn
 {
     public class TdsServer
     {
-        const byte PacketBatch = 0x01, PacketReply = 0x04, PacketAttention = 0x06, PacketLogin7 = 0x10, PacketPrelogin = 0x12;
+        const byte PacketBatch = 0x01, PacketRpc = 0x03, PacketReply = 0x04, PacketAttention = 0x06, PacketLogin7 = 0x10, PacketPrelogin = 0x12;
         const int PacketSize = 4096;
         internal static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
@@ -71,14 +74,14 @@ namespace SqlServerStandIn
                                 return;
                             }
                         }
-                        else if (type == PacketBatch)
+                        else if (type == PacketBatch || type == PacketRpc)
                         {
                             if ((status & 0x18) != 0)
                                 reply.EnvChange(18, new byte[] { 0 }, new byte[] { 0 });
                             int headers = BitConverter.ToInt32(message, 0);
-                            string sql = Encoding.Unicode.GetString(message, headers, message.Length - headers);
                             try
                             {
+                                string sql = type == PacketRpc ? RpcBatch(message, headers) : Encoding.Unicode.GetString(message, headers, message.Length - headers);
                                 ResultSet result = QueryEngine.Execute(database, sql);
                                 if (result != null)
                                     reply.Result(result);
@@ -127,6 +130,29 @@ namespace SqlServerStandIn
             foreach (byte[] option in data)
                 bytes.AddRange(option);
             return bytes.ToArray();
+        }
+
+        // An sp_executesql request (procedure id 10) as the batch it runs: its statement with each
+        // parameter replaced by the literal of its value
+        static string RpcBatch(byte[] message, int offset)
+        {
+            if (BitConverter.ToUInt16(message, offset) != 0xFFFF || BitConverter.ToUInt16(message, offset + 2) != 10)
+                throw new SqlError(2812, "Only sp_executesql is supported.");
+            offset += 6;
+            List<KeyValuePair<string, string>> values = new List<KeyValuePair<string, string>>();
+            while (offset < message.Length)
+            {
+                string name = Encoding.Unicode.GetString(message, offset + 1, message[offset] * 2);
+                offset += 1 + message[offset] * 2 + 1;
+                if (message[offset] != 0xE7 || BitConverter.ToUInt16(message, offset + 1) == 0xFFFF)
+                    throw new SqlError(8016, string.Format("Parameter [{0}] has a type other than nvarchar(n).", name));
+                int length = BitConverter.ToUInt16(message, offset + 8);
+                offset += 10;
+                values.Add(new KeyValuePair<string, string>(name, length == 0xFFFF ? null : Encoding.Unicode.GetString(message, offset, length)));
+                offset += length == 0xFFFF ? 0 : length;
+            }
+            Dictionary<string, string> literals = values.Skip(2).ToDictionary(v => v.Key, v => v.Value == null ? "NULL" : "N'" + v.Value.Replace("'", "''") + "'", StringComparer.OrdinalIgnoreCase);
+            return Regex.Replace(values[0].Value, @"(?<![@\w])@\w+", m => literals.TryGetValue(m.Value, out string literal) ? literal : m.Value);
         }
 
         static string LoginString(byte[] login, int field, bool password = false)

@@ -76,7 +76,7 @@ namespace CSRecoveryAssistant.Tests
             Assert.Contains("EXEC APPCCSDRSetClientLOADState", journal);
             Assert.Contains("INSERT INTO APP_WorkQueueRequest", journal);
             Assert.Contains("EXEC UpdateSQLLoginCredentials '11sqladmin_cvS3cret'", journal);
-            Assert.Contains("EXEC AppSetMongoConnectionString 2, 27017, 'localhost', 'mongoS3cret'", journal);
+            Assert.Contains("EXEC AppSetMongoConnectionString 2, N'27017', N'localhost', N'mongoS3cret'", journal);
             Assert.DoesNotContain("JMJobInfo", journal);
             Assert.Equal("", setup.Registry("CommServe", "sCSSyncupKey"));
             Assert.Null(setup.Registry("__Cache", "hostnameListCRC32"));
