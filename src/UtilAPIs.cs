@@ -113,6 +113,8 @@ namespace CSRecoveryAssistant
                     Logger.error("Failed to launch process: [{0}]", process.StartInfo.FileName);
                     return false;
                 }
+                // Drains the redirected output, so that a child writing more than the pipe holds does not block
+                process.BeginOutputReadLine();
 
                 if (wait == false)
                 {

@@ -34,6 +34,20 @@ namespace CSRecoveryAssistant.Tests
         }
 
         [Fact]
+        public void DatabaseUpgrade_FinishesWhenTheUpgradeWritesMoreThanAPipeHolds()
+        {
+            Setup setup = new Setup();
+            string baseHome = Path.Combine(setup.Home, "base");
+            Directory.CreateDirectory(baseHome);
+            string upgrade = Path.Combine(baseHome, "DatabaseUpgrade");
+            File.WriteAllText(upgrade, "#!/bin/sh\ntimeout 10 head -c 1000000 /dev/zero\n");
+            File.SetUnixFileMode(upgrade, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
+            setup.SetRegistry("Base", "dBASEHOME", baseHome);
+            setup.Run("-operation", "Recovery", "-skipdump");
+            Assert.Contains("Upgrading database ...Done", setup.Output);
+        }
+
+        [Fact]
         public void ConfigurationSync_WritesRegistryValuesIntoTheDatabase()
         {
             Setup setup = new Setup().Run("-operation", "Recovery", "-skipdump");
