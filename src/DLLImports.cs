@@ -164,7 +164,7 @@ namespace CSRecoveryAssistant
 
         public static bool ConvertToNonCluster()
         {
-            int returnStatus = 0;
+            int returnStatus = 1;
             try
             {
                 returnStatus = MarkDeleteAllCSPhysicalClients(ProductDetails.Instance.InstanceName, CVRegistry.Instance.CommServeHostName);
@@ -184,7 +184,7 @@ namespace CSRecoveryAssistant
 
             Logger.debug("Nodes sent as argument : [{0}]", nodes);
 
-            int returnStatus = 0;
+            int returnStatus = 1;
             try
             {
                 if (clusterToClusterConversion)

@@ -1,3 +1,4 @@
+using System.Runtime.InteropServices;
 using SqlServerStandIn;
 
 namespace CSRecoveryAssistant.Tests
@@ -18,6 +19,20 @@ namespace CSRecoveryAssistant.Tests
             server.Start();
             setup.SetRegistry("Database", "sINSTANCE", "127.0.0.1," + server.Port);
             string log = Path.Combine(setup.Home, "log", "application.log");
+
+            // Without the install manager's entry points, each conversion fails rather than passing as done
+            bool installManagerMissing = true;
+            NativeLibrary.SetDllImportResolver(typeof(DLLImports).Assembly, (name, assembly, path) =>
+                name == "libCVInstallManager.so" && installManagerMissing ? NativeLibrary.Load("libc.so.6") : IntPtr.Zero);
+            foreach (string clustered in new[] { "0", "1" })
+            {
+                setup.ChangeDatabase(db => Setup.Table(db, "APP_ClientProp", 0)["attrVal"] = clustered);
+                ClusterNonClusterConverter failing = new ClusterNonClusterConverter { ConvertToCluster = clustered == "0", ConvertToNonCluster = clustered == "1", PhysicalNode1 = "n1.example.com" };
+                failing.CheckClusterNonClusterConversionRequired();
+                Assert.False(failing.DoWork());
+                Assert.Equal(EnumClusterConversionProgressState.Failed, failing.ConversionState);
+            }
+            installManagerMissing = false;
 
             var cases = new (string Clustered, bool ToCluster, bool ToNonCluster, EnumClusterNonClusterConversionMode Mode)[]
             {
