@@ -193,7 +193,8 @@ namespace CSRecoveryAssistant
             set {
                 m_DatabaseDumpAlreadyRestored = value;
                 OnPropertyChanged("DatabaseDumpAlreadyRestored");
-                if (m_DatabaseDumpAlreadyRestored)
+                // Unsetting it checks again a dump location that was taken as valid
+                if (m_DatabaseDumpAlreadyRestored || ValidDump)
                 {
                     ValidDump = ValidateDumpLocation();
                 }
@@ -307,7 +308,9 @@ namespace CSRecoveryAssistant
                 {
                     int startIndex = diffFileForDB.IndexOf("_DIFF_", StringComparison.OrdinalIgnoreCase) + "_DIFF_".Length;
                     int endIndex = diffFileForDB.LastIndexOf(".dmp", StringComparison.OrdinalIgnoreCase);
-                    int diffVal = Convert.ToInt32(diffFileForDB.Substring(startIndex, endIndex - startIndex));
+                    int diffVal;
+                    if (!int.TryParse(diffFileForDB.Substring(startIndex, endIndex - startIndex), out diffVal))
+                        continue;
 
                     if (diffVal > maxDiffVal)
                     {

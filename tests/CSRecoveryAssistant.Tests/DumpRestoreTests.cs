@@ -71,6 +71,7 @@ namespace CSRecoveryAssistant.Tests
         [Theory]
         [InlineData("CommServ_FULL.dmp|CommServ_DIFF_1.dmp|CommServ_DIFF_10.dmp|CommServ_DIFF_2.dmp", "CommServ_DIFF_10.dmp")]
         [InlineData("CommServ_DIFF_1.dmp|Other.dmp", "CommServ_DIFF_1.dmp|Other.dmp")]
+        [InlineData("CommServ_FULL.dmp|CommServ_DIFF_2.dmp|CommServ_DIFF_copy.dmp|CommServ_DIFF_99999999999.dmp", "CommServ_DIFF_2.dmp")]
         [InlineData("CommServ_FULL.dmp|Other.dmp|notes.txt", "CommServ_FULL.dmp|Other.dmp")]
         public void DumpSelection_PrefersTheLatestDiffWithItsFullDump(string files, string chosen)
         {
