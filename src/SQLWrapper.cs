@@ -786,6 +786,12 @@ INSERT INTO JMJobAction (clientId, mediaAgentID, appType, opType, action, appId,
             {
                 return false;
             }
+            // Without a Virtual Client property the CommServe is not clustered
+            if (dataTable.Rows.Count == 0)
+            {
+                csClustered = false;
+                return retVal;
+            }
             DataRow row = dataTable.Rows[0];
             csClustered = Convert.ToBoolean(row[0]);
 

@@ -56,6 +56,12 @@ namespace CSRecoveryAssistant.Tests
                 Assert.Equal(check.ToCluster, logged.Contains("Nodes sent as argument : [n1.example.com,n2.example.com]"));
                 Assert.Equal(check.Mode == EnumClusterNonClusterConversionMode.NotRequired ? EnumClusterConversionProgressState.NotStarted : EnumClusterConversionProgressState.Stopped, converter.ConversionState);
             }
+
+            // A CommServe without the Virtual Client property is not clustered
+            setup.ChangeDatabase(db => db["tables"]["APP_ClientProp"].AsArray().Clear());
+            ClusterNonClusterConverter standalone = new ClusterNonClusterConverter { ConvertToCluster = true };
+            Assert.True(standalone.CheckClusterNonClusterConversionRequired());
+            Assert.Equal(EnumClusterNonClusterConversionMode.NonClusterToCluster, standalone.ConversionMode);
         }
     }
 }
