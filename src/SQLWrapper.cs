@@ -347,6 +347,12 @@ BEGIN
     ALTER TABLE #tblDBDumpHeader ADD EncryptorThumbprint varbinary(20)                     
     ALTER TABLE #tblDBDumpHeader ADD EncryptorType nvarchar(32)                            
 END                                                                                        
+IF @SQL_version >= 16 -- SQL 2022 or higher: three more header columns                     
+BEGIN                                                                                      
+    ALTER TABLE #tblDBDumpHeader ADD LastValidRestoreTime datetime                         
+    ALTER TABLE #tblDBDumpHeader ADD TimeZone nvarchar(32)                                 
+    ALTER TABLE #tblDBDumpHeader ADD CompressionAlgorithm nvarchar(32)                     
+END                                                                                        
                                                                                            
 insert #tblDBDumpHeader                                                                    
 EXEC sp_executesql @sqlQuery                                                               
