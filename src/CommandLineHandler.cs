@@ -452,9 +452,9 @@ namespace CSRecoveryAssistant
         void LogCommandLine()
         {
             string commandLineArgs = String.Empty;
-            if (m_CommandLineOptions.Length > 1)
+            if (m_CommandLineOptions.Length > 0)
             {
-                for (int i = 1; i < m_CommandLineOptions.Length; i++)
+                for (int i = 0; i < m_CommandLineOptions.Length; i++)
                 {
                     commandLineArgs += m_CommandLineOptions[i] + " ";
                 }

@@ -78,8 +78,8 @@ namespace CSRecoveryAssistant
                 dbFilePath = DatabaseRestoreInformation.Instance.DBFilePath;
             }
             
-            string partOfDBPath = "/" + dbName;
-            if (dbFilePath.IndexOf(partOfDBPath, StringComparison.OrdinalIgnoreCase) <= 0)
+            string partOfDBPath = "/" + dbName + "/";
+            if ((dbFilePath.TrimEnd('/') + "/").IndexOf(partOfDBPath, StringComparison.OrdinalIgnoreCase) < 0)
             {
                 dbFilePath = dbFilePath + "/" + dbName;
             }

@@ -499,19 +499,19 @@ namespace CSRecoveryAssistant
             }
             if (!String.IsNullOrEmpty(FloatingHostName))
             {
-                // The registry host is compared first. If it differs, oldName becomes the registry
-                // host; only when the registry already matches is the database host compared, and
-                // then oldName becomes the database host. For example, floating "vip", registry
-                // "node1" and database "node2" give oldName "node1".
-                if (sCSHostName.ToLower() != FloatingHostName.ToLower())
-                {
-                    NameChangeRequired = true;
-                    oldName = sCSHostName;
-                }
-                else if (nameFromDatabase.ToLower() != FloatingHostName.ToLower())
+                // The database host is compared first, as DoNameChange does. If it differs, oldName
+                // becomes the database host; only when the database already matches is the registry
+                // host compared, and then oldName becomes the registry host. For example, floating
+                // "vip", registry "node1" and database "node2" give oldName "node2".
+                if (nameFromDatabase.ToLower() != FloatingHostName.ToLower())
                 {
                     NameChangeRequired = true;
                     oldName = nameFromDatabase;
+                }
+                else if (sCSHostName.ToLower() != FloatingHostName.ToLower())
+                {
+                    NameChangeRequired = true;
+                    oldName = sCSHostName;
                 }
             }
             string sNewHostName = !String.IsNullOrEmpty(FloatingHostName) ? FloatingHostName : sCSHostName;
