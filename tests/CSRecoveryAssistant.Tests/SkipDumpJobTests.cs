@@ -33,7 +33,7 @@ namespace CSRecoveryAssistant.Tests
             Assert.Equal(upgraded, setup.Output.Contains("Upgrading database ...Done"));
         }
 
-        [Fact]
+        [Fact, System.Runtime.Versioning.SupportedOSPlatform("linux")]
         public void DatabaseUpgrade_FinishesWhenTheUpgradeWritesMoreThanAPipeHolds()
         {
             Setup setup = new Setup();
