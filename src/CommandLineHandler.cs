@@ -651,7 +651,7 @@ namespace CSRecoveryAssistant
 
             if (!operationSpecified)
             {
-                string outputToConsoleLine = String.Format ("Command option [-operation <operation mode>] not specified");
+                string outputToConsoleLine = "Command option [-operation <operation mode>] not specified";
                 Logger.debug(outputToConsoleLine);
                 DLLImports.WriteToConsoleLine (outputToConsoleLine);
                 return false;

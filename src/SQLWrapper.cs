@@ -156,7 +156,7 @@ namespace CSRecoveryAssistant
                 command.CommandTimeout = 300;
                 System.Diagnostics.Stopwatch queryWatch = System.Diagnostics.Stopwatch.StartNew();
                 dataReader = command.ExecuteReader();
-                dataTable.Load((IDataReader)dataReader);
+                dataTable.Load(dataReader);
                 queryWatch.Stop();
                 if (queryWatch.Elapsed.TotalSeconds > 10)
                 {
@@ -552,8 +552,8 @@ UPDATE GXGlobalParam SET value = '{2}'  WHERE name='Patch Directory Password'
 
         public bool UpdateAdminPassword()
         {
-            string sql = string.Format(@"UPDATE UMUsers set login += '_STAGING' WHERE login = 'admin' 
-UPDATE TOP(1) UMUSERS SET login = 'admin', password = 'ADMIN_PASSWORD_PLACEHOLDER' where(flags&0x40)<>0 ");
+            string sql = @"UPDATE UMUsers set login += '_STAGING' WHERE login = 'admin' 
+UPDATE TOP(1) UMUSERS SET login = 'admin', password = 'ADMIN_PASSWORD_PLACEHOLDER' where(flags&0x40)<>0 ";
             return ExecQuery(sql);
         }
 
@@ -565,7 +565,7 @@ UPDATE TOP(1) UMUSERS SET login = 'admin', password = 'ADMIN_PASSWORD_PLACEHOLDE
 
         public bool DisableAlerts()
         {
-            string sql = string.Format(@"UPDATE NTNotificationRule SET status = status | 1 WHERE alertTypeId <> 49");
+            string sql = @"UPDATE NTNotificationRule SET status = status | 1 WHERE alertTypeId <> 49";
             return ExecQuery(sql);
         }
         public bool ControlSchedules(bool enable)
@@ -587,37 +587,37 @@ AND appId IN (SELECT Id FROM App_Application WHERE appTypeId=1000)", enable ? 2 
 
         public bool DisableClients()
         {
-            string sql = string.Format(@"UPDATE JMJobAction SET action = 1 WHERE appType = 0 AND opType = 4 AND clientId != 1");
+            string sql = @"UPDATE JMJobAction SET action = 1 WHERE appType = 0 AND opType = 4 AND clientId != 1";
             return ExecQuery(sql);
         }
 
         public bool DisableMediaAgents()
         {
-            string sql = string.Format(@"UPDATE MMHost SET MmHostEnabled = 0 WHERE ClientID>0");
+            string sql = @"UPDATE MMHost SET MmHostEnabled = 0 WHERE ClientID>0";
             return ExecQuery(sql);
         }
 
         public bool DisableWorkflows()
         {
-            string sql = string.Format(@"UPDATE WF_Definition SET flags = flags | 1");
+            string sql = @"UPDATE WF_Definition SET flags = flags | 1";
             return ExecQuery(sql);
         }
 
         public bool RevokeAllClientCertificates()
         {
-            string sql = string.Format(@"UPDATE App_ClientCerts SET status=1 where clientId > 2");
+            string sql = @"UPDATE App_ClientCerts SET status=1 where clientId > 2";
             return ExecQuery(sql);
         }
 
         public bool DeleteCACertificate()
         {
-            string sql = string.Format(@"DELETE FROM APP_CACerts");
+            string sql = @"DELETE FROM APP_CACerts";
             return ExecQuery(sql);
         }
 
         public bool DisableAllClientHostNames()
         {
-            string sql = string.Format(@"UPDATE APP_Client SET net_hostname=net_hostname + '_disabled' where id > 2");
+            string sql = @"UPDATE APP_Client SET net_hostname=net_hostname + '_disabled' where id > 2";
             return ExecQuery(sql);
         }
 
@@ -642,7 +642,7 @@ where id > 2 and id not in
 
         public bool UpdateAllNetworkPasswords()
         {
-            string sql = string.Format(@"IF EXISTS (SELECT 1 FROM sys.triggers WHERE object_id = OBJECT_ID('APP_Client_IntegrityAfterUpdate')) 
+            string sql = @"IF EXISTS (SELECT 1 FROM sys.triggers WHERE object_id = OBJECT_ID('APP_Client_IntegrityAfterUpdate')) 
 BEGIN 
 DISABLE TRIGGER APP_Client_IntegrityAfterUpdate ON APP_CLIENT 
 END 
@@ -651,7 +651,7 @@ IF EXISTS (SELECT 1 FROM sys.triggers WHERE object_id = OBJECT_ID('APP_Client_In
 BEGIN 
 ENABLE TRIGGER APP_Client_IntegrityAfterUpdate ON APP_CLIENT 
 END 
-");
+";
             return ExecQuery(sql);
         }
 
@@ -685,17 +685,17 @@ END
 
         public bool DisableAllCSActivity()
         {
-            string sql = string.Format(@"IF EXISTS (SELECT * FROM JMJobAction WHERE clientId=1 and mediaAgentID=1 and appType=0 and opType=1 AND appId=1 and clientGroupId=0) 
+            string sql = @"IF EXISTS (SELECT * FROM JMJobAction WHERE clientId=1 and mediaAgentID=1 and appType=0 and opType=1 AND appId=1 and clientGroupId=0) 
 BEGIN 
 DELETE FROM JMJobAction WHERE clientId=1 and mediaAgentID=1 and appType=0 and opType=1 AND appId=1 and clientGroupId=0 
 END 
-INSERT INTO JMJobAction (clientId, mediaAgentID, appType, opType, action, appId, clientGroupId, enableTimeZone, enableTime, UNCenableTime, instanceID) VALUES (1,1,0,1,1,1,0,0,0,0,1)");
+INSERT INTO JMJobAction (clientId, mediaAgentID, appType, opType, action, appId, clientGroupId, enableTimeZone, enableTime, UNCenableTime, instanceID) VALUES (1,1,0,1,1,1,0,0,0,0,1)";
             return ExecQuery(sql);
         }
 
         public bool EnableRestoreOnlyCSActivity()
         {
-            string sql = string.Format(@"UPDATE JMJobAction 
+            string sql = @"UPDATE JMJobAction 
 SET action = 1  WHERE 
 clientId = 1 AND appType = 0 AND opType NOT IN (5,1) AND mediaAgentID = 1 AND clientGroupId = 0 
 and appid = (SELECT top 1 id FROM APP_Application WHERE apptypeid = 1000) 
@@ -711,7 +711,7 @@ IF NOT EXISTS (SELECT 1 FROM JMJobAction WHERE clientId=1 AND mediaAgentID=1 AND
 BEGIN 
 INSERT INTO JMJobAction (clientId, mediaAgentID, appType, opType, action, appId, clientGroupId, enableTimeZone, enableTime, UNCenableTime, instanceID) 
             VALUES (1,1,0,100,1,1,0,0,0,0,1) 
-END");
+END";
             return ExecQuery(sql);
         }
 
@@ -737,19 +737,19 @@ INSERT INTO JMJobAction (clientId, mediaAgentID, appType, opType, action, appId,
 
         public bool SuspendRunningJobs()
         {
-            string sql = string.Format(@"UPDATE JMJobInfo SET state=5, displayState=5");
+            string sql = @"UPDATE JMJobInfo SET state=5, displayState=5";
             return ExecQuery(sql);
         }
 
         public bool ResumeSuspendedJobs()
         {
-            string sql = string.Format(@"UPDATE JMJobInfo SET state = 1, displayState = 1 WHERE state = 5 AND displayState = 5");
+            string sql = @"UPDATE JMJobInfo SET state = 1, displayState = 1 WHERE state = 5 AND displayState = 5";
             return ExecQuery(sql);
         }
 
         public bool ResetDownloadCenterURL()
         {
-            string sql = string.Format(@"UPDATE GXGlobalParam SET value = '' WHERE name IN ('DOWNLOAD_CENTER_CLIENT_ID','DOWNLOAD_CENTER_BASE_PORT','DOWNLOAD_CENTER_HOST','DOWNLOAD_CENTER_URL', 'DOWNLOAD_CENTER_CORE_NAME') ");
+            string sql = @"UPDATE GXGlobalParam SET value = '' WHERE name IN ('DOWNLOAD_CENTER_CLIENT_ID','DOWNLOAD_CENTER_BASE_PORT','DOWNLOAD_CENTER_HOST','DOWNLOAD_CENTER_URL', 'DOWNLOAD_CENTER_CORE_NAME') ";
             return ExecQuery(sql);
         }
 
@@ -837,17 +837,17 @@ INSERT INTO JMJobAction (clientId, mediaAgentID, appType, opType, action, appId,
 
         public bool InsertWorkTokenForAdditionalRegistrySync()
         {
-            string sql = string.Format(@"INSERT INTO APP_WorkQueueRequest(clientId,remoteClient,workToken,workTokenParams,createTime,lastUpdateTime,retryCount,flag) VALUES(2, -1, 6, '', dbo.GetUnixTime(GetUTCDate()), 0, 0, 0)");
+            string sql = @"INSERT INTO APP_WorkQueueRequest(clientId,remoteClient,workToken,workTokenParams,createTime,lastUpdateTime,retryCount,flag) VALUES(2, -1, 6, '', dbo.GetUnixTime(GetUTCDate()), 0, 0, 0)";
             return ExecQuery(sql);
         }
 
         public bool SetCCSClientDRSync()
         {
-            string sql = string.Format(@"IF EXISTS (SELECT 1 FROM sys.sysobjects WITH(NOLOCK) WHERE name = 'APPCCSDRSetClientLOADState') 
+            string sql = @"IF EXISTS (SELECT 1 FROM sys.sysobjects WITH(NOLOCK) WHERE name = 'APPCCSDRSetClientLOADState') 
 BEGIN 
 EXEC APPCCSDRSetClientLOADState 
 END 
-");
+";
             return ExecQuery(sql);
         }
 
