@@ -464,16 +464,16 @@ namespace CSRecoveryAssistant
 
         public bool Read()
         {
-            int numberOfCmdLineOptions = 0;
+            int optionIndex = 0;
             bool operationSpecified = false;
 
-            while (numberOfCmdLineOptions < m_CommandLineOptions.Length)
+            while (optionIndex < m_CommandLineOptions.Length)
             {
-                string commandArgument = m_CommandLineOptions[numberOfCmdLineOptions];
+                string commandArgument = m_CommandLineOptions[optionIndex];
 
                 if (string.IsNullOrEmpty(commandArgument) || string.IsNullOrWhiteSpace(commandArgument))
                 {
-                    numberOfCmdLineOptions++;
+                    optionIndex++;
                     continue;
                 }
 
@@ -487,15 +487,15 @@ namespace CSRecoveryAssistant
                 switch (commandArgument)
                 {
                     case "operation":
-                        numberOfCmdLineOptions++;
-                        if (numberOfCmdLineOptions >= m_CommandLineOptions.Length)
+                        optionIndex++;
+                        if (optionIndex >= m_CommandLineOptions.Length)
                         {
                             string outputToConsoleLine = String.Format ("Missing parameter for the command option [{0}]", commandArgument);
                             Logger.debug(outputToConsoleLine);
                             DLLImports.WriteToConsoleLine(outputToConsoleLine);
                             return false;
                         }
-                        this.OperationType = m_CommandLineOptions[numberOfCmdLineOptions];
+                        this.OperationType = m_CommandLineOptions[optionIndex];
                         operationSpecified = true;
                         break;
 
@@ -504,51 +504,51 @@ namespace CSRecoveryAssistant
                         break;
 
                     case "dbdumplocation":
-                        numberOfCmdLineOptions++;
-                        if (numberOfCmdLineOptions >= m_CommandLineOptions.Length)
+                        optionIndex++;
+                        if (optionIndex >= m_CommandLineOptions.Length)
                         {
                             string outputToConsoleLine = String.Format ("Missing parameter for the command option [{0}]", commandArgument);
                             Logger.debug(outputToConsoleLine);
                             DLLImports.WriteToConsoleLine(outputToConsoleLine);
                             return false;
                         }
-                        this.DBDumpLocation = m_CommandLineOptions[numberOfCmdLineOptions];
+                        this.DBDumpLocation = m_CommandLineOptions[optionIndex];
                         break;
 
                     case "dbfilelocation":
-                        numberOfCmdLineOptions++;
-                        if (numberOfCmdLineOptions >= m_CommandLineOptions.Length)
+                        optionIndex++;
+                        if (optionIndex >= m_CommandLineOptions.Length)
                         {
                             string outputToConsoleLine = String.Format ("Missing parameter for the command option [{0}]", commandArgument);
                             Logger.debug(outputToConsoleLine);
                             DLLImports.WriteToConsoleLine(outputToConsoleLine);
                             return false;
                         }
-                        this.DBFileLocation = m_CommandLineOptions[numberOfCmdLineOptions];
+                        this.DBFileLocation = m_CommandLineOptions[optionIndex];
                         break;
 
                     case "dblogfilelocation":
-                        numberOfCmdLineOptions++;
-                        if (numberOfCmdLineOptions >= m_CommandLineOptions.Length)
+                        optionIndex++;
+                        if (optionIndex >= m_CommandLineOptions.Length)
                         {
                             string outputToConsoleLine = String.Format ("Missing parameter for the command option [{0}]", commandArgument);
                             Logger.debug(outputToConsoleLine);
                             DLLImports.WriteToConsoleLine(outputToConsoleLine);
                             return false;
                         }
-                        this.DBLogFileLocation = m_CommandLineOptions[numberOfCmdLineOptions];
+                        this.DBLogFileLocation = m_CommandLineOptions[optionIndex];
                         break;
 
                     case "license":
-                        numberOfCmdLineOptions++;
-                        if (numberOfCmdLineOptions >= m_CommandLineOptions.Length)
+                        optionIndex++;
+                        if (optionIndex >= m_CommandLineOptions.Length)
                         {
                             string outputToConsoleLine = String.Format ("Missing parameter for the command option [{0}]", commandArgument);
                             Logger.debug(outputToConsoleLine);
                             DLLImports.WriteToConsoleLine(outputToConsoleLine);
                             return false;
                         }
-                        this.LicenseFile = m_CommandLineOptions[numberOfCmdLineOptions];
+                        this.LicenseFile = m_CommandLineOptions[optionIndex];
                         break;
 
                     case "tononcluster":
@@ -557,15 +557,15 @@ namespace CSRecoveryAssistant
                         break;
 
                     case "tocluster":
-                        numberOfCmdLineOptions++;
-                        if (numberOfCmdLineOptions >= m_CommandLineOptions.Length)
+                        optionIndex++;
+                        if (optionIndex >= m_CommandLineOptions.Length)
                         {
                             string outputToConsoleLine = String.Format ("Missing parameter for the command option [{0}]", commandArgument);
                             Logger.debug(outputToConsoleLine);
                             DLLImports.WriteToConsoleLine(outputToConsoleLine);
                             return false;
                         }
-                        m_PhyNodesList = m_CommandLineOptions[numberOfCmdLineOptions].Trim().Split(new Char[] { ',' }).ToList();
+                        m_PhyNodesList = m_CommandLineOptions[optionIndex].Trim().Split(new Char[] { ',' }).ToList();
                         this.ConvertToCluster = true;
                         this.ConvertToNonCluster = false;
                         break;
@@ -576,15 +576,15 @@ namespace CSRecoveryAssistant
                         break;
 
                     case "groupname":
-                        numberOfCmdLineOptions++;
-                        if (numberOfCmdLineOptions >= m_CommandLineOptions.Length)
+                        optionIndex++;
+                        if (optionIndex >= m_CommandLineOptions.Length)
                         {
                             string outputToConsoleLine = String.Format("Missing parameter for the command option [{0}]", commandArgument);
                             Logger.debug(outputToConsoleLine);
                             DLLImports.WriteToConsoleLine(outputToConsoleLine);
                             return false;
                         }
-                        this.ClientGroupName = m_CommandLineOptions[numberOfCmdLineOptions];
+                        this.ClientGroupName = m_CommandLineOptions[optionIndex];
                         break;
 
                     case "enableddbactivity":
@@ -612,15 +612,15 @@ namespace CSRecoveryAssistant
                         break;
 
                     case "floatinghostname":
-                        numberOfCmdLineOptions++;
-                        if (numberOfCmdLineOptions >= m_CommandLineOptions.Length)
+                        optionIndex++;
+                        if (optionIndex >= m_CommandLineOptions.Length)
                         {
                             string outputToConsoleLine = String.Format ("Missing parameter for the command option [{0}]", commandArgument);
                             Logger.debug(outputToConsoleLine);
                             DLLImports.WriteToConsoleLine(outputToConsoleLine);
                             return false;
                         }
-                        this.FloatingHostName = m_CommandLineOptions[numberOfCmdLineOptions];
+                        this.FloatingHostName = m_CommandLineOptions[optionIndex];
                         break;
 
                     case "skipswcachesync":
@@ -643,7 +643,7 @@ namespace CSRecoveryAssistant
                         }
                 }
 
-                numberOfCmdLineOptions++;
+                optionIndex++;
             }
 
             if (m_CmdLineHelpMode)

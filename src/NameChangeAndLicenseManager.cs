@@ -458,15 +458,15 @@ namespace CSRecoveryAssistant
             ErrorMessage = String.Empty;
             NameChangeRequired = false;
             string sCSHostName = CVRegistry.Instance.CommServeHostName;
-            string nameFromDatabase = string.Empty;
+            string dbCSHostName = string.Empty;
             string oldName = string.Empty;
-            bool bResult = SQLWrapper.Instance.GetCommServeHostName(ref nameFromDatabase);
+            bool bResult = SQLWrapper.Instance.GetCommServeHostName(ref dbCSHostName);
             // oldName starts as the database host name and is replaced only in the floating host
             // branch below.
-            oldName = nameFromDatabase;
+            oldName = dbCSHostName;
             // A missing registry host name or a blank database host name is treated as a read
             // failure, not as a name difference.
-            if (!bResult || (String.IsNullOrEmpty(sCSHostName)) || (String.IsNullOrWhiteSpace(nameFromDatabase)))
+            if (!bResult || (String.IsNullOrEmpty(sCSHostName)) || (String.IsNullOrWhiteSpace(dbCSHostName)))
             {
                 ErrorMessage = "ErrorRetrievingCSNameFromRestoredDatabase";
                 NameChangeRequired = false;
@@ -476,15 +476,15 @@ namespace CSRecoveryAssistant
             {
                 // For example, registry "Srv-A" and database "srv-a" match after ToLower, so the
                 // host names alone flag no change.
-                if (sCSHostName.ToLower() != nameFromDatabase.ToLower())
+                if (sCSHostName.ToLower() != dbCSHostName.ToLower())
                 {
                     NameChangeRequired = true;
                 }
             }
             string sCSName = CVRegistry.Instance.CommServeClientName;
-            string dbName = string.Empty;
-            bResult = SQLWrapper.Instance.GetCommServeClientName(ref dbName);
-            if (!bResult || (String.IsNullOrEmpty(sCSName)) || (String.IsNullOrWhiteSpace(dbName)))
+            string dbCSName = string.Empty;
+            bResult = SQLWrapper.Instance.GetCommServeClientName(ref dbCSName);
+            if (!bResult || (String.IsNullOrEmpty(sCSName)) || (String.IsNullOrWhiteSpace(dbCSName)))
             {
                 ErrorMessage = "ErrorRetrievingCSNameFromRestoredDatabase";
                 NameChangeRequired = false;
@@ -492,7 +492,7 @@ namespace CSRecoveryAssistant
             }
             else
             {
-                if (sCSName.ToLower() != dbName.ToLower())
+                if (sCSName.ToLower() != dbCSName.ToLower())
                 {
                     NameChangeRequired = true;
                 }
@@ -503,10 +503,10 @@ namespace CSRecoveryAssistant
                 // becomes the database host; only when the database already matches is the registry
                 // host compared, and then oldName becomes the registry host. For example, floating
                 // "vip", registry "node1" and database "node2" give oldName "node2".
-                if (nameFromDatabase.ToLower() != FloatingHostName.ToLower())
+                if (dbCSHostName.ToLower() != FloatingHostName.ToLower())
                 {
                     NameChangeRequired = true;
-                    oldName = nameFromDatabase;
+                    oldName = dbCSHostName;
                 }
                 else if (sCSHostName.ToLower() != FloatingHostName.ToLower())
                 {
@@ -517,13 +517,13 @@ namespace CSRecoveryAssistant
             string sNewHostName = !String.IsNullOrEmpty(FloatingHostName) ? FloatingHostName : sCSHostName;
             // For example, database client "cs1", registry client "cs2", oldName "node1" and new
             // host "vip" give "cs1 [node1]" and "cs2 [vip]".
-            OldCommServeName = String.Format("{0} [{1}]", dbName, oldName);
+            OldCommServeName = String.Format("{0} [{1}]", dbCSName, oldName);
             NewCommServeName = String.Format("{0} [{1}]", sCSName, sNewHostName);
             if (DatabaseRestoreInformation.Instance.OperationType == EnumOperationType.Recovery
                || DatabaseRestoreInformation.Instance.OperationType == EnumOperationType.Maintenance
                || DatabaseRestoreInformation.Instance.OperationType == EnumOperationType.ReadOnlyProduction)
             {
-                CommServeNameToUpdate = String.Format("{0} [{1}]", dbName, sNewHostName);
+                CommServeNameToUpdate = String.Format("{0} [{1}]", dbCSName, sNewHostName);
             }
             else if (DatabaseRestoreInformation.Instance.OperationType == EnumOperationType.Staging)
             {
@@ -627,7 +627,7 @@ namespace CSRecoveryAssistant
         }
 
         /// <summary>
-        /// Calls SetPreImagedNames utilitu
+        /// Calls SetPreImagedNames utility
         /// </summary>
         /// <param name="newHostName"></param>
         /// <param name="oldHostName"></param>

@@ -184,14 +184,14 @@ namespace CSRecoveryAssistant
             // The access value is masked as "****" in the log whenever it is non-empty.
             Logger.debug("Registry values [nMongoPort={0}] [sMongoInstance={1}] [pMongoAccess={2}].", nMongoPort, sMongoInstance, string.IsNullOrEmpty(pMongoAccess) ? "" : "****");
 
-            AppMgrCppSharp.CVPasswordCppSharp p2 = new AppMgrCppSharp.CVPasswordCppSharp();
+            AppMgrCppSharp.CVPasswordCppSharp pwdUtil = new AppMgrCppSharp.CVPasswordCppSharp();
 
             // ConvertV8ToV3 signals success with 1. On any other code, the failure is logged and
             // the unconverted registry value is passed to the database instead.
-            int bRet = p2.ConvertV8ToV3(pMongoAccess, ref pDecryptedAccess);
-            if(bRet != 1)
+            int returnCode = pwdUtil.ConvertV8ToV3(pMongoAccess, ref pDecryptedAccess);
+            if(returnCode != 1)
             {
-                Logger.error("Failed to convert V8 password [{0}] with error code [{1}]", "****", bRet);
+                Logger.error("Failed to convert V8 password [{0}] with error code [{1}]", "****", returnCode);
                 pDecryptedAccess = pMongoAccess;
             }
 

@@ -70,14 +70,14 @@ namespace CSRecoveryAssistant
                 return false;
             }
 
-            int userLenght = 0;
+            int userLength = 0;
             var strUserLength = numbers[0];
             if (!string.IsNullOrEmpty(strUserLength))
             {
-                userLenght = int.Parse(strUserLength);
+                userLength = int.Parse(strUserLength);
             }
-            CVSQLAdminUser = decryptedStr.Substring(numbers[0].Length, userLenght);
-            CVSQLAdminPassWord = decryptedStr.Substring(numbers[0].Length + userLenght);
+            CVSQLAdminUser = decryptedStr.Substring(numbers[0].Length, userLength);
+            CVSQLAdminPassWord = decryptedStr.Substring(numbers[0].Length + userLength);
             return true;
         }
 
@@ -541,12 +541,12 @@ END
                 return false;
             }
 
-            string softwareCahceUser = CVRegistry.Instance.SoftwareCacheUser;
+            string softwareCacheUser = CVRegistry.Instance.SoftwareCacheUser;
             string softwareCachePwd = CVRegistry.Instance.SoftwareCachePwd;
             string sql = string.Format(@"UPDATE GXGlobalParam SET value = '{0}' WHERE name='Patch Directory' 
 UPDATE GXGlobalParam SET value = '{1}' WHERE name='Patch Directory UserName' 
 UPDATE GXGlobalParam SET value = '{2}'  WHERE name='Patch Directory Password' 
-", EscapeSqlLiteral(softwareCache), EscapeSqlLiteral(softwareCahceUser), EscapeSqlLiteral(softwareCachePwd));
+", EscapeSqlLiteral(softwareCache), EscapeSqlLiteral(softwareCacheUser), EscapeSqlLiteral(softwareCachePwd));
             return ExecQuery(sql);
         }
 
@@ -753,7 +753,7 @@ INSERT INTO JMJobAction (clientId, mediaAgentID, appType, opType, action, appId,
             return ExecQuery(sql);
         }
 
-        public bool GetCommServeHostName(ref string csName)
+        public bool GetCommServeHostName(ref string csHostName)
         {
             string sql = @"SELECT net_hostname from APP_Client WHERE id=2";
             DataTable dataTable = new DataTable();
@@ -762,9 +762,9 @@ INSERT INTO JMJobAction (clientId, mediaAgentID, appType, opType, action, appId,
                 return false;
             }
             DataRow row = dataTable.Rows[0];
-            csName = row[0].ToString();
+            csHostName = row[0].ToString();
 
-            Logger.debug("Retrieved CommServe host name [{0}] from database", csName);
+            Logger.debug("Retrieved CommServe host name [{0}] from database", csHostName);
             return true;
         }
 
@@ -927,12 +927,12 @@ UPDATE App_ClientProp SET attrVal = 'http://{0}/webconsole' WHERE attrName like 
         }
         public bool UpdateWebConsoleURL()
         {
-            string oldHostName = "";
-            if (!GetGXGlobalParam("WebConsoleURL", ref oldHostName))
+            string webConsoleURL = "";
+            if (!GetGXGlobalParam("WebConsoleURL", ref webConsoleURL))
             {
                 return false;
             }
-            Uri url = new Uri(oldHostName);
+            Uri url = new Uri(webConsoleURL);
             string oldHost = url.Host;
             string sql = string.Format(@"UPDATE GXGlobalParam SET value = REPLACE(value, '{0}', '{1}') WHERE name = 'WebConsoleURL'", EscapeSqlLiteral(oldHost), EscapeSqlLiteral(CVRegistry.Instance.CommServeHostName));
             return ExecQuery(sql);
