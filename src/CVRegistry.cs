@@ -33,8 +33,7 @@ namespace CSRecoveryAssistant
                 InstanceName = ProductDetails.Instance.InstanceName;
                 AppMgrCppSharp.CVFocusCppSharp.setInstanceFocus(InstanceName);
                 AppMgrCppSharp.CVPlatformInfoCppSharp cvPlatformInfoCppSharp = new AppMgrCppSharp.CVPlatformInfoCppSharp();
-                string strValue = string.Empty;
-                strValue = CommServeClientName;
+                string strValue = CommServeClientName;
 
                 if (string.IsNullOrEmpty(strValue))
                 {
@@ -98,10 +97,9 @@ namespace CSRecoveryAssistant
         {
             get
             {
-                string keyValueName = "nMongoPort";
                 AppMgrCppSharp.CVPlatformInfoCppSharp cvPlatformInfoCppSharp = new AppMgrCppSharp.CVPlatformInfoCppSharp();
                 string strValue = "";
-                cvPlatformInfoCppSharp.getValue(m_DatabaseKeyName, keyValueName, ref strValue);
+                cvPlatformInfoCppSharp.getValue(m_DatabaseKeyName, "nMongoPort", ref strValue);
                 return strValue;
             }
         }
@@ -110,10 +108,9 @@ namespace CSRecoveryAssistant
         {
             get
             {
-                string keyValueName = "sMongoInstance";
                 AppMgrCppSharp.CVPlatformInfoCppSharp cvPlatformInfoCppSharp = new AppMgrCppSharp.CVPlatformInfoCppSharp();
                 string strValue = "";
-                cvPlatformInfoCppSharp.getValue(m_DatabaseKeyName, keyValueName, ref strValue);
+                cvPlatformInfoCppSharp.getValue(m_DatabaseKeyName, "sMongoInstance", ref strValue);
                 return strValue;
             }
         }
@@ -122,10 +119,9 @@ namespace CSRecoveryAssistant
         {
             get
             {
-                string keyValueName = "pMongoAccess";
                 AppMgrCppSharp.CVPlatformInfoCppSharp cvPlatformInfoCppSharp = new AppMgrCppSharp.CVPlatformInfoCppSharp();
                 string strValue = "";
-                cvPlatformInfoCppSharp.getValue(m_DatabaseKeyName, keyValueName, ref strValue);
+                cvPlatformInfoCppSharp.getValue(m_DatabaseKeyName, "pMongoAccess", ref strValue);
                 return strValue;
             }
         }

@@ -279,10 +279,9 @@ namespace CSRecoveryAssistant
 
             bool commservDiffDumpsPresent = false;
 
-            List<string> files = new List<string>();
-            files = Directory.GetFiles(DatabaseDumpLocation, "*.dmp").Select(path => Path.GetFileName(path)).ToList();
+            List<string> files = Directory.GetFiles(DatabaseDumpLocation, "*.dmp").Select(path => Path.GetFileName(path)).ToList();
 
-            String[] diffFiles = files.Where(name => Regex.Match(name, "_DIFF_", RegexOptions.IgnoreCase).Success).Select(filePath => Path.GetFileName(filePath)).ToArray();
+            String[] diffFiles = files.Where(name => Regex.Match(name, "_DIFF_", RegexOptions.IgnoreCase).Success).ToArray();
 
             if(diffFiles.Length > 0)
             {

@@ -157,7 +157,6 @@ namespace CSRecoveryAssistant
                     Logger.debug("DB file path from option file is [{0}]", replacableDatabaseFilePath);
 
                     // For log file
-                    temp = string.Empty;
                     temp = lastLine.Substring(lastLine.LastIndexOf("["));
                     temp = temp.Substring(1, temp.LastIndexOf("]"));
                     if (temp.LastIndexOf("/") != -1)
@@ -290,7 +289,7 @@ namespace CSRecoveryAssistant
         private bool RestoreDatabase()
         {
             SQLWrapper sqlWrapper = SQLWrapper.Instance;
-            string runCommServeExecutablePath = System.IO.Path.Combine(CVRegistry.Instance.BaseHome, "./CommServeDR");
+            string runCommServeExecutablePath = Path.Combine(CVRegistry.Instance.BaseHome, "./CommServeDR");
 
             foreach(KeyValuePair<string,string> kvp in DumpInformation)
             {
