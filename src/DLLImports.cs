@@ -43,7 +43,7 @@ namespace CSRecoveryAssistant
         private static extern int MigrateClusterToNewCluster_2(string focus, string csHostName, string phyNodes);
         #endregion
 
-        #region Mkdir
+        #region File permissions
         [DllImport("libc", SetLastError = true, EntryPoint = "chmod")]
         private static extern int chmod(string pathname, int mode);
         #endregion
